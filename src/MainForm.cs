@@ -250,7 +250,7 @@ sealed class MainForm : Form {
     }
 
     private void ChooseFolder() {
-        using var dialog = new FolderBrowserDialog { Description = Words.T("folder"), UseDescriptionForTitle = true };
+        using var dialog = new FolderBrowserDialog { Description = Words.T("folder") };
         // Cancelling the dialog clears the folder. An empty `OutDir` means output is saved next to
         // each input and no `--out` is passed.
         _s.OutDir = dialog.ShowDialog(this) == DialogResult.OK ? dialog.SelectedPath : "";
@@ -311,6 +311,8 @@ sealed class MainForm : Form {
         }
         // Input paths come last, after all options.
         foreach (string path in _paths) start.ArgumentList.Add(path);
+        // Mono starts the child from Arguments alone, split with shell-like double quotes.
+        start.Arguments = string.Join(" ", start.ArgumentList.Select(a => "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""));
 
         // Results from an earlier run are forgotten, so "show" only ever points at this run's
         // files.
@@ -470,15 +472,15 @@ sealed class MainForm : Form {
     }
 
     protected override void OnFormClosing(FormClosingEventArgs e) {
-        // The whole process tree is killed so no converter child outlives the window.
-        if (_run != null) { try { _run.Kill(entireProcessTree: true); } catch (Exception ex) when (ex is InvalidOperationException or Win32Exception) { } }
+        // The converter is killed so it does not outlive the window.
+        if (_run != null) { try { _run.Kill(); } catch (Exception ex) when (ex is InvalidOperationException or Win32Exception) { } }
         SaveChoices();
         // A maximized or minimized size is not saved.
         if (WindowState == FormWindowState.Normal) {
             // The size is stored in 96-DPI units so it reopens the same on any scaling. For
             // example, 1050 pixels at 144 DPI is saved as 700.
-            _s.Width = (int)Math.Round(ClientSize.Width * 96.0 / DeviceDpi);
-            _s.Height = (int)Math.Round(ClientSize.Height * 96.0 / DeviceDpi);
+            _s.Width = (int)Math.Round(ClientSize.Width * 96.0 / CurrentAutoScaleDimensions.Width);
+            _s.Height = (int)Math.Round(ClientSize.Height * 96.0 / CurrentAutoScaleDimensions.Width);
         }
         // Failing to save settings must not stop the window from closing.
         try { Program.Store.Save(_s); } catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
