@@ -259,7 +259,7 @@ sealed class MainForm : Form {
 
     private void ShowOutDir() {
         _outLabel.Text = _s.OutDir.Length == 0 ? Words.T("save_next")
-            : Words.T("save_to", Path.GetFileName(_s.OutDir.TrimEnd('\\')));
+            : Words.T("save_to", Path.GetFileName(_s.OutDir.TrimEnd('\\')) is { Length: > 0 } name ? name : _s.OutDir);
     }
 
     private void Log(string line) {
@@ -342,12 +342,16 @@ sealed class MainForm : Form {
             // Passing the captured `run` lets each reply go to the process that asked for it.
             // `BeginInvoke` moves the line onto the UI thread, because `OnLine` touches controls
             // and `_page`.
-            if (data != null) BeginInvoke(() => OnLine(run, data));
+            if (data != null) try { BeginInvoke(() => OnLine(run, data)); } catch (InvalidOperationException) { /* window closed */ }
         };
         // Stderr is still read so the worker cannot block on a full pipe.
         run.ErrorDataReceived += (_, _) => { }; // python's own complaints are dropped
-        // `Exited` fires on a pool thread. `Finish` must run on the UI thread.
-        run.Exited += (_, _) => BeginInvoke(Finish);
+        // `Exited` fires on a pool thread, and can come before the last lines are read:
+        // `WaitForExit()` waits for them. `Finish` runs on the UI thread, if the window is open.
+        run.Exited += (_, _) => {
+            run.WaitForExit();
+            try { BeginInvoke(Finish); } catch (InvalidOperationException) { /* window closed */ }
+        };
         run.BeginOutputReadLine();
         run.BeginErrorReadLine();
     }
@@ -360,10 +364,14 @@ sealed class MainForm : Form {
             if (line.Trim().Length > 0) Log("   " + line.Trim());
             return;
         }
-        using var doc = JsonDocument.Parse(line);
+        // A line that is not valid JSON, or has no "event", goes to the log as text too.
+        JsonDocument doc;
+        try { doc = JsonDocument.Parse(line); } catch (JsonException) { Log("   " + line.Trim()); return; }
+        using var parsed = doc;
         var root = doc.RootElement;
-        // "event" is required on every JSON line. "file" and "msg" fall back to "" when absent.
-        string kind = root.GetProperty("event").GetString() ?? "";
+        if (!root.TryGetProperty("event", out var ev)) { Log("   " + line.Trim()); return; }
+        // "file" and "msg" fall back to "" when absent.
+        string kind = ev.GetString() ?? "";
         string file = root.TryGetProperty("file", out var f) ? f.GetString() ?? "" : "";
         string msg = root.TryGetProperty("msg", out var m) ? m.GetString() ?? "" : "";
         switch (kind) {

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.Reflection;
 using Xunit;
 
 namespace DocSmith.Tests;
@@ -51,5 +53,33 @@ public class ConvertTests : Ui
         Field<Button>(form, "_go").PerformClick();
         Pump(() => Log(form).Contains("■ Stopped") && Ended(form));
         Assert.DoesNotContain("Reading 3.pdf…", Log(form));
+    }
+
+    [Fact]
+    public void ALineThatIsNotAnEventGoesToTheLogAsText()
+    {
+        using MainForm form = Open();
+        foreach (string line in new[] { "{not json", "{\"file\": \"a.pdf\"}" })
+            typeof(MainForm).GetMethod("OnLine", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(form, new object?[] { null, line });
+        Assert.Contains("   {not json", Log(form));
+        Assert.Contains("   {\"file\": \"a.pdf\"}", Log(form));
+    }
+
+    [Fact]
+    public void ClosingTheWindowDuringARunEndsIt()
+    {
+        Exception? unhandled = null;
+        AppDomain.CurrentDomain.UnhandledException += (_, e) => unhandled = (Exception)e.ExceptionObject;
+        MainForm form = Open();
+        Drop(form, Data("scan.pdf"));
+        Field<Button>(form, "_go").PerformClick();
+        Pump(() => Log(form).Contains("Reading scan.pdf…"));
+        Process run = Field<Process>(form, "_run");
+        form.Close();
+        // Mono raises Exited in WaitForExit or on a pool thread; neither may fail once the window is gone.
+        Assert.True(run.WaitForExit(10000));
+        Thread.Sleep(1000);
+        Assert.Null(unhandled);
     }
 }
