@@ -1,4 +1,3 @@
-using DocSmith;
 using Valnovik.Common;
 
 namespace DocSmith;
