@@ -35,10 +35,10 @@ sealed class MainForm : Form {
 
     public MainForm() {
         Words.Use(_s.Language);
-        AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
+        AutoScaleDimensions = new SizeF(96F, 96F);
         AutoScaleMode = AutoScaleMode.Dpi;
         Text = Program.Product.DisplayName;
-        Font = new System.Drawing.Font("Segoe UI", 9.75F);
+        Font = new Font("Segoe UI", 9.75F);
         MinimumSize = new Size(700, 560);
         // Saved sizes are never applied below the minimum window size.
         ClientSize = new Size(Math.Max(700, _s.Width), Math.Max(560, _s.Height));
@@ -71,10 +71,9 @@ sealed class MainForm : Form {
         file.DropDownItems.Add(new ToolStripSeparator());
         file.DropDownItems.Add(Words.T("menu_exit"), null, (_, _) => Close());
         var lang = new ToolStripMenuItem(Words.T("menu_lang"));
-        foreach (var (Id, Name) in new[] { ("en", "English"), ("ar", "العربية") }) {
-            var language = Id;
-            var choice = new ToolStripMenuItem(Name) { Checked = (Id == "ar") == Words.Arabic };
-            choice.Click += (_, _) => SetLanguage(language);
+        foreach (var (id, name) in new[] { ("en", "English"), ("ar", "العربية") }) {
+            var choice = new ToolStripMenuItem(name) { Checked = (id == "ar") == Words.Arabic };
+            choice.Click += (_, _) => SetLanguage(id);
             lang.DropDownItems.Add(choice);
         }
         var help = new ToolStripMenuItem(Words.T("menu_help"));
@@ -422,12 +421,10 @@ sealed class MainForm : Form {
 
     /// <summary>Reads the page image off the UI thread and sends the lines back to the worker.</summary>
     private void Answer(Process run, int id, string image) {
-        // The callback reads this local copy instead of the field.
-        var langs = _langs; // snapshot for the callback
         _ = Task.Run(async () => {
             object reply;
             try {
-                var lines = await WinOcr.ReadAsync(image, langs).ConfigureAwait(false);
+                var lines = await WinOcr.ReadAsync(image, _langs).ConfigureAwait(false);
                 // There is one JSON line per request, carrying the worker's `id`, so replies can
                 // arrive out of order and still be matched. `conf` is always sent as 1.0.
                 reply = new { id, lines = lines.Select(l => new { text = l.Text, conf = 1.0, x = l.X, y = l.Y, w = l.W, h = l.H }), error = "" };
