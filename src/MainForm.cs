@@ -13,8 +13,8 @@ using System.Windows.Forms;
 namespace DocSmith;
 
 sealed class MainForm : Form {
-    /// <summary>What the user can add.</summary>
-    private static readonly string[] Inputs =
+    /// <summary>The extensions of the files the user can add.</summary>
+    private static readonly string[] InputExtensions =
         { ".pdf", ".png", ".jpg", ".jpeg", ".tif", ".tiff", ".bmp", ".gif", ".webp" };
 
     private readonly Settings _s = Program.Store.Load();
@@ -235,7 +235,7 @@ sealed class MainForm : Form {
             // A dropped or chosen folder adds only the files directly inside it. Files are
             // filtered by extension, and paths already queued are skipped regardless of case.
             if (Directory.Exists(path)) AddFiles(Directory.EnumerateFiles(path));
-            else if (Inputs.Contains(Path.GetExtension(path).ToLowerInvariant())
+            else if (InputExtensions.Contains(Path.GetExtension(path).ToLowerInvariant())
                 && !_paths.Contains(path, StringComparer.OrdinalIgnoreCase)) _paths.Add(path);
         }
         ShowFiles();
@@ -294,8 +294,8 @@ sealed class MainForm : Form {
             StandardOutputEncoding = utf8, StandardErrorEncoding = utf8, StandardInputEncoding = utf8,
             WorkingDirectory = root,
         };
-        string formats = string.Join(",", new[] { (_pptx, "pptx"), (_idml, "idml") }
-            .Where(f => f.Item1.Checked).Select(f => f.Item2));
+        string formats = string.Join(",", new[] { (Box: _pptx, Format: "pptx"), (Box: _idml, Format: "idml") }
+            .Where(f => f.Box.Checked).Select(f => f.Format));
         // Python's `-I` runs it isolated from the user's environment and site packages. `-X utf8`
         // makes its own I/O UTF-8, matching the encodings set above.
         foreach (string arg in new[] { "-I", "-X", "utf8", worker,
@@ -398,8 +398,8 @@ sealed class MainForm : Form {
                 // the last of them.
                 if (root.TryGetProperty("out", out var produced) && produced.ValueKind == JsonValueKind.Array)
                     foreach (var p in produced.EnumerateArray()) {
-                        var produced0 = p.GetString();
-                        if (produced0 != null) _produced.Add(produced0);
+                        var path = p.GetString();
+                        if (path != null) _produced.Add(path);
                     }
                 break;
             case "err":
