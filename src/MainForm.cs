@@ -41,7 +41,7 @@ sealed class MainForm : Form {
         Font = new Font("Segoe UI", 9.75F);
         MinimumSize = new Size(700, 560);
         // Saved sizes are never applied below the minimum window size.
-        ClientSize = new Size(Math.Max(700, _s.Width), Math.Max(560, _s.Height));
+        ClientSize = new Size(Math.Max(MinimumSize.Width, _s.Width), Math.Max(MinimumSize.Height, _s.Height));
         StartPosition = FormStartPosition.CenterScreen;
         AllowDrop = true;
         DragEnter += (_, e) => e.Effect =
