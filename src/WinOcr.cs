@@ -61,7 +61,7 @@ internal static class WinOcr
     public static async Task<List<OcrLineBox>?> ReadAsync(string path, IReadOnlyList<string> tags)
     {
             StorageFile file = await StorageFile.GetFileFromPathAsync(path);
-            using IRandomAccessStream stream = await file.OpenAsync(Windows.Storage.FileAccessMode.Read);
+            using IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.Read);
             // Throws on a file that is not a readable picture; nothing here catches it, so the
             // caller gets the error.
             BitmapDecoder decoder = await BitmapDecoder.CreateAsync(stream);
