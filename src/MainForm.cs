@@ -356,19 +356,17 @@ sealed class MainForm : Form {
     }
 
     private void OnLine(Process run, string line) {
-        // Only lines starting with '{' are taken as events. Anything else the worker or its tools
-        // print goes to the log as text.
-        if (!line.StartsWith('{')) {
+        // Only JSON lines starting with '{' and holding an "event" are taken as events. Anything
+        // else the worker or its tools print goes to the log as text.
+        JsonDocument? doc = null;
+        if (line.StartsWith('{')) try { doc = JsonDocument.Parse(line); } catch (JsonException) { }
+        using var parsed = doc;
+        if (doc == null || !doc.RootElement.TryGetProperty("event", out var ev)) {
             // A tool can print diagnostics; show them indented in the log.
             if (line.Trim().Length > 0) Log("   " + line.Trim());
             return;
         }
-        // A line that is not valid JSON, or has no "event", goes to the log as text too.
-        JsonDocument doc;
-        try { doc = JsonDocument.Parse(line); } catch (JsonException) { Log("   " + line.Trim()); return; }
-        using var parsed = doc;
         var root = doc.RootElement;
-        if (!root.TryGetProperty("event", out var ev)) { Log("   " + line.Trim()); return; }
         // "file" and "msg" fall back to "" when absent.
         string kind = ev.GetString() ?? "";
         string file = root.TryGetProperty("file", out var f) ? f.GetString() ?? "" : "";
